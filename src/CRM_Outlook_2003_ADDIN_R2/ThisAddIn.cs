@@ -1,0 +1,458 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Outlook = Microsoft.Office.Interop.Outlook;
+using Microsoft.VisualStudio.Tools.Applications;
+using power_Web_Services_for_Outlook;
+
+namespace CrmOutlook2003Addin
+{
+    public sealed partial class ThisAddIn
+    {
+
+        internal Outlook.Application Application;
+
+        private String menuTag = "CRM";
+        private bool IsRun = false;
+
+        Microsoft.Office.Core.CommandBar _obj_CRM_MenuBar = null;
+        Microsoft.Office.Core.CommandBar _obj_CRM_ToolBar = null;
+
+        Microsoft.Office.Core.CommandBarPopup _objNew_CRM_MenuBar = null;
+        Microsoft.Office.Core.CommandBarButton _objBtn_Settings = null;
+        Microsoft.Office.Core.CommandBarButton _objBtn_SyncContacts = null;
+        Microsoft.Office.Core.CommandBarButton _objBtn_SyncContacts_MenuBar = null;
+        Microsoft.Office.Core.CommandBarButton _objBtn_SyncCalendar = null;
+        Microsoft.Office.Core.CommandBarButton _objBtn_SyncCalendar_MenuBar = null;
+        Microsoft.Office.Core.CommandBarButton _objBtn_Settings_MenuBar = null;
+        Microsoft.Office.Core.CommandBarButton _objBtn_About_MenuBar = null;
+
+        System.Windows.Forms.Form frmSettings = null;
+        Microsoft.Office.Core.CommandBarButton _objBtn_SendToCRM = null;
+        Microsoft.Office.Core.CommandBarButton _objBtn_SendToCRM_MenuBar = null;
+
+
+        System.Windows.Forms.Timer tTimer = new System.Windows.Forms.Timer();
+        BL bal = new BL();
+
+        private Microsoft.Office.Interop.Outlook.Explorer _activeExplorer;
+        private Microsoft.Office.Core.CommandBar _contextMenu;
+        Boolean _someFlag = false;
+        Object missing = Type.Missing;
+        String btnSendCRMTagAndCaption = "CRM'e Gönder";
+        String strToolBarTag = "CRM Toolbar";
+
+
+
+        private void ThisAddIn_Shutdown(object sender, System.EventArgs e)
+        {
+        }
+
+        #region Delete custom menu bar CRM
+        private void Ers_CRM_MenuBar()
+        {
+            try
+            {
+               Microsoft.Office.Core.CommandBarPopup bar = (Microsoft.Office.Core.CommandBarPopup )Application.ActiveExplorer().CommandBars.ActiveMenuBar.FindControl(Microsoft.Office.Core.MsoControlType.msoControlPopup, missing, menuTag, true, true);
+                if (bar != null)
+                {
+                    bar.Delete(true);
+                }
+            }
+            catch (Exception )
+            {
+            }
+        }
+        #endregion
+
+        #region Delete custom Tool bar CRM
+        private void Ers_CRM_Toolbar()
+        {
+            try
+            {
+                String ToolBarTag = "CRM Toolbar";
+                Microsoft.Office.Core.CommandBar objToolBar = Application.ActiveExplorer().CommandBars[ToolBarTag] as Microsoft.Office.Core.CommandBar;
+                if (objToolBar != null)
+                {
+                    objToolBar.Delete();
+                }
+            }
+            catch
+            {
+            }
+        }
+        #endregion
+        
+        #region ToolBar Setting
+
+        private void _objBtn_Settings_Click(Microsoft.Office.Core.CommandBarButton ctrl, ref Boolean cancel)
+        {
+            try
+            {
+                frmSettings = new CRM_Settings();
+                frmSettings.Show();
+            }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.MessageBox.Show("Error " + ex.Message.ToString());
+            }
+        }
+
+        #endregion
+
+        #region ToolBar about
+        private void _objBtn_About_click(Microsoft.Office.Core.CommandBarButton ctrl, ref Boolean cancel)
+        {
+            try
+            {
+                CRM_About frmAbout = new CRM_About();
+                frmAbout.Show();
+
+            }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.MessageBox.Show("Hata: " + ex.Message.ToString());
+            }
+        }
+        #endregion
+
+        #region ToolBar Sync Contacts
+        private void _objBtn_SyncContacts_Click(Microsoft.Office.Core.CommandBarButton ctr, ref Boolean cancel)
+        {
+            try
+            {
+
+                CRM_SyncContacts sc = new CRM_SyncContacts();
+                sc.Outlook_App = Application;
+                sc.Show();
+
+            }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.MessageBox.Show("Hata: " + ex.Message.ToString());
+            }
+        }
+        #endregion
+
+        #region ToolBar Sync calendar
+        private void _objBtn_SyncCalendar_Click(Microsoft.Office.Core.CommandBarButton ctr, ref Boolean cancel)
+        {
+            try
+            {
+
+                power_Web_Services_for_Outlook.sync_Calendar s = new power_Web_Services_for_Outlook.sync_Calendar();
+                s.Outlook_App = Application;
+                s.Sync();
+
+
+            }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.MessageBox.Show("Hata: " + ex.Message.ToString());
+            }
+        }
+        #endregion
+        private void OnTick(object s, EventArgs ea)
+        {
+
+            power_Web_Services_for_Outlook.sync_Contacts sc = new power_Web_Services_for_Outlook.sync_Contacts();
+            sc.Outlook_App = Application;
+
+            MethodInvoker m1 = new MethodInvoker(sc.Sync);
+            m1.BeginInvoke(null, null);
+
+
+
+            power_Web_Services_for_Outlook.sync_Calendar sCalendar = new power_Web_Services_for_Outlook.sync_Calendar();
+            sCalendar.Outlook_App = Application;
+            MethodInvoker m2 = new MethodInvoker(sCalendar.Sync);
+            m2.BeginInvoke(null, null);
+
+        }
+
+        #region Enable/Disable Button
+
+        private void EnableDisableButtons()
+        {
+            Microsoft.Office.Core.CommandBar bar = Application.ActiveExplorer().CommandBars[strToolBarTag] as Microsoft.Office.Core.CommandBar;
+            if (bar != null)
+            {
+                Microsoft.Office.Core.CommandBarButton button = (Microsoft.Office.Core.CommandBarButton)bar.FindControl(Microsoft.Office.Core.MsoControlType.msoControlButton, missing, btnSendCRMTagAndCaption, true, true);
+                Microsoft.Office.Interop.Outlook.MailItem item = null;
+                foreach (Microsoft.Office.Interop.Outlook.MailItem mItem in Application.ActiveExplorer().Selection)
+                {
+                    item = mItem;
+                    break;
+                }
+                if (item != null)
+                {
+                    button.Enabled = true;
+                }
+                else
+                {
+                    button.Enabled = false;
+                }
+            }
+
+            Microsoft.Office.Core.CommandBarPopup contextMenuBarPopup =  (Microsoft.Office.Core.CommandBarPopup)Application.ActiveExplorer().CommandBars.ActiveMenuBar.FindControl(Microsoft.Office.Core.MsoControlType.msoControlPopup, missing, menuTag, true, true);
+            if(contextMenuBarPopup != null)
+            {
+                Microsoft.Office.Core.CommandBarButton button = (Microsoft.Office.Core.CommandBarButton)contextMenuBarPopup.Controls[btnSendCRMTagAndCaption];
+                Microsoft.Office.Interop.Outlook.MailItem item = null;
+                foreach (Microsoft.Office.Interop.Outlook.MailItem mItem in Application.ActiveExplorer().Selection)
+                {
+                    item = mItem;
+                    break;
+                }
+                if (item != null)
+                {
+                    button.Enabled = true;
+                }
+                else
+                {
+                    button.Enabled = false;
+                }
+            }
+
+        }
+        #endregion
+
+        #region toolbar event
+
+        ///Context Menu
+        private void CommandBars_OnUpdate()
+        {
+           _contextMenu = _activeExplorer.CommandBars["Context Menu"];
+            if (_contextMenu != null)
+            {
+                Microsoft.Office.Interop.Outlook.MailItem mailItem = null;
+                foreach (Microsoft.Office.Interop.Outlook.MailItem mItem in Application.ActiveExplorer().Selection)
+                {
+                    mailItem = mItem;
+                    break;
+                }
+                if (mailItem != null)
+                {
+                    AddContextMenuButton();
+                } 
+               
+            } 
+        }
+       
+        #endregion
+
+        private void ChangingBar(Microsoft.Office.Core.CommandBar bar, Boolean restore)
+        {
+            Boolean current = false, original = false;
+            if (restore == true)
+            {
+                _someFlag = original;
+                if (current == true)
+                {
+                    bar.Protection = bar.Protection & Microsoft.Office.Core.MsoBarProtection.msoBarNoCustomize;
+                }
+            }
+            else
+            {
+                original = _someFlag;
+                _someFlag = true;
+                current = (((bar.Protection) &
+                            Microsoft.Office.Core.MsoBarProtection.msoBarNoCustomize) ==
+                           Microsoft.Office.Core.MsoBarProtection.msoBarNoCustomize);
+                if (current == true)
+                {
+                    bar.Protection = bar.Protection &
+                                     ~Microsoft.Office.Core.MsoBarProtection.msoBarNoCustomize;
+                }
+            }
+            
+        }
+
+        #region Save with CRM
+        private void CRM_SendToCRM_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            active_switch();
+
+        }
+        private void sentToCRM_Click(Microsoft.Office.Core.CommandBarButton Ctrl, ref Boolean CancelDefault)
+        {
+        
+            try{
+            Outlook.MailItem mlItem = null;
+            if (((Outlook.Explorer)((Outlook.Application)Application).ActiveExplorer()).Selection.Count > 0)
+            {
+                mlItem = (Outlook.MailItem)((Outlook.Explorer)((Outlook.Application)Application).ActiveExplorer()).Selection[1];
+                CRM_SendToCRM frmSendToCRM = new CRM_SendToCRM();
+                frmSendToCRM.FormClosed += new FormClosedEventHandler(CRM_SendToCRM_FormClosed);
+                frmSendToCRM.mlItem = mlItem;
+                frmSendToCRM.Show();
+            }
+
+            }
+            catch (Exception ) { System.Windows.Forms.MessageBox.Show("Form açılışında sorun oluştu. Göndermek istediğiniz mail desteklenmiyor olabilir. (Örn. Okundu Maili)", "DİKKAT", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Stop); IsRun = false; }
+          }
+        #endregion
+
+        private void InternalStartup()
+        {
+            this.Startup += new System.EventHandler(ThisAddIn_Startup);
+            this.Shutdown += new System.EventHandler(ThisAddIn_Shutdown);
+        }
+
+        #region VSTO Generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public ThisAddIn(Microsoft.VisualStudio.Tools.Applications.Runtime.IRuntimeServiceProvider RuntimeCallback) :
+            base(((Microsoft.VisualStudio.Tools.Applications.Runtime.IHostItemProvider)(RuntimeCallback.GetService(typeof(Microsoft.VisualStudio.Tools.Applications.Runtime.IHostItemProvider)))), RuntimeCallback, "AddIn", null, "ThisAddIn") {
+            this.RuntimeCallback = RuntimeCallback;
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public void Initialize() {
+            this.HostItemHost = ((Microsoft.VisualStudio.Tools.Applications.Runtime.IHostItemProvider)(this.RuntimeCallback.GetService(typeof(Microsoft.VisualStudio.Tools.Applications.Runtime.IHostItemProvider))));
+            this.DataHost = ((Microsoft.VisualStudio.Tools.Applications.Runtime.ICachedDataProvider)(this.RuntimeCallback.GetService(typeof(Microsoft.VisualStudio.Tools.Applications.Runtime.ICachedDataProvider))));
+            object obj1;
+            this.HostItemHost.GetHostObject("Microsoft.Office.Interop.Outlook.Application", "Application", out obj1);
+            this.Application = ((Microsoft.Office.Interop.Outlook.Application)(obj1));
+            Globals.ThisAddIn = this;
+            System.Windows.Forms.Application.EnableVisualStyles();
+            this.InitializeCachedData();
+            this.InitializeControls();
+            this.InitializeComponents();
+            this.InitializeData();
+            this.BeginInitialization();
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public void FinishInitialization() {
+            this.InternalStartup();
+            this.OnStartup();
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public void InitializeDataBindings() {
+            this.BindToData();
+            this.EndInitialization();
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public override void OnShutdown() {
+            base.OnShutdown();
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        private void InitializeCachedData() {
+            if ((this.DataHost == null)) {
+                return;
+            }
+            if (this.DataHost.IsCacheInitialized) {
+                this.DataHost.FillCachedData(this);
+            }
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        private void InitializeData() {
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        private void BindToData() {
+        }
+
+        
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        private void StartCaching(string MemberName) {
+            this.DataHost.StartCaching(this, MemberName);
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        private void StopCaching(string MemberName) {
+            this.DataHost.StopCaching(this, MemberName);
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        private bool IsCached(string MemberName) {
+            return this.DataHost.IsCached(this, MemberName);
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        private void BeginInitialization() {
+            this.BeginInit();
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        private void EndInitialization() {
+            this.EndInit();
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        private void InitializeControls() {
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        private void InitializeComponents() {
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        private bool NeedsFill(string MemberName) {
+            return this.DataHost.NeedsFill(this, MemberName);
+        }
+        #endregion
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+        private Microsoft.VisualStudio.Tools.Applications.Runtime.IRuntimeServiceProvider RuntimeCallback;
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+        private Microsoft.VisualStudio.Tools.Applications.Runtime.IHostItemProvider HostItemHost;
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+        private Microsoft.VisualStudio.Tools.Applications.Runtime.ICachedDataProvider DataHost;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCode()]
+    internal sealed class Globals {
+
+        private static ThisAddIn _ThisAddIn;
+
+        public Globals() {
+        }
+
+        internal static ThisAddIn ThisAddIn {
+            get {
+                return _ThisAddIn;
+            }
+            set {
+                if ((_ThisAddIn == null)) {
+                    _ThisAddIn = value;
+                }
+                else {
+                    throw new System.NotSupportedException();
+                }
+            }
+        }
+    }
+    [global::System.Runtime.InteropServices.ComVisibleAttribute(false)]
+    [global::Microsoft.VisualStudio.Tools.Applications.Runtime.StartupObjectAttribute(0)]
+    [System.Security.Permissions.PermissionSetAttribute(System.Security.Permissions.SecurityAction.Demand, Name="FullTrust")]
+    public sealed partial class ThisAddIn : Microsoft.Office.Tools.AddIn, Microsoft.VisualStudio.Tools.Applications.Runtime.IStartup {
+    }
+}
