@@ -9,6 +9,7 @@ using System.Timers;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using Office = Microsoft.Office.Core;
 using HtmlAgilityPack;
+using HtmlDocument = HtmlAgilityPack.HtmlDocument;
 
 namespace CrmOutlook2003Addin
 {
@@ -58,6 +59,7 @@ namespace CrmOutlook2003Addin
                             CRM_Settings frm = new CRM_Settings();
                             frm.Show();
                             this.Close();
+                            return;
                         }
                     }
 

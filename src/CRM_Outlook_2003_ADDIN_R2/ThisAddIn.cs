@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using Microsoft.VisualStudio.Tools.Applications;
-using power_Web_Services_for_Outlook;
 
 namespace CrmOutlook2003Addin
 {
@@ -41,6 +40,86 @@ namespace CrmOutlook2003Addin
         Object missing = Type.Missing;
         String btnSendCRMTagAndCaption = "CRM'e Gönder";
         String strToolBarTag = "CRM Toolbar";
+        private const int SYNC_INTERVAL = 5 * 60 * 1000; // otomatik senkronizasyon aralığı: 5 dakika
+
+        private void ThisAddIn_Startup(object sender, System.EventArgs e)
+        {
+            Ers_CRM_MenuBar();
+            Ers_CRM_Toolbar();
+
+            _activeExplorer = Application.ActiveExplorer();
+
+            #region CRM Toolbar
+            _obj_CRM_ToolBar = _activeExplorer.CommandBars.Add(strToolBarTag, Microsoft.Office.Core.MsoBarPosition.msoBarTop, false, true);
+            _obj_CRM_ToolBar.Visible = true;
+
+            _objBtn_SendToCRM = (Microsoft.Office.Core.CommandBarButton)_obj_CRM_ToolBar.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlButton, missing, missing, missing, true);
+            _objBtn_SendToCRM.Style = Microsoft.Office.Core.MsoButtonStyle.msoButtonCaption;
+            _objBtn_SendToCRM.Caption = btnSendCRMTagAndCaption;
+            _objBtn_SendToCRM.Tag = btnSendCRMTagAndCaption;
+            _objBtn_SendToCRM.Click += new Microsoft.Office.Core._CommandBarButtonEvents_ClickEventHandler(sentToCRM_Click);
+
+            _objBtn_SyncContacts = (Microsoft.Office.Core.CommandBarButton)_obj_CRM_ToolBar.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlButton, missing, missing, missing, true);
+            _objBtn_SyncContacts.Style = Microsoft.Office.Core.MsoButtonStyle.msoButtonCaption;
+            _objBtn_SyncContacts.Caption = "Kişileri senkronize et";
+            _objBtn_SyncContacts.Click += new Microsoft.Office.Core._CommandBarButtonEvents_ClickEventHandler(_objBtn_SyncContacts_Click);
+
+            _objBtn_SyncCalendar = (Microsoft.Office.Core.CommandBarButton)_obj_CRM_ToolBar.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlButton, missing, missing, missing, true);
+            _objBtn_SyncCalendar.Style = Microsoft.Office.Core.MsoButtonStyle.msoButtonCaption;
+            _objBtn_SyncCalendar.Caption = "Takvimi senkronize et";
+            _objBtn_SyncCalendar.Click += new Microsoft.Office.Core._CommandBarButtonEvents_ClickEventHandler(_objBtn_SyncCalendar_Click);
+
+            _objBtn_Settings = (Microsoft.Office.Core.CommandBarButton)_obj_CRM_ToolBar.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlButton, missing, missing, missing, true);
+            _objBtn_Settings.Style = Microsoft.Office.Core.MsoButtonStyle.msoButtonCaption;
+            _objBtn_Settings.Caption = "Ayarlar";
+            _objBtn_Settings.Click += new Microsoft.Office.Core._CommandBarButtonEvents_ClickEventHandler(_objBtn_Settings_Click);
+            #endregion
+
+            #region CRM Menu
+            _obj_CRM_MenuBar = _activeExplorer.CommandBars.ActiveMenuBar;
+            _objNew_CRM_MenuBar = (Microsoft.Office.Core.CommandBarPopup)_obj_CRM_MenuBar.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlPopup, missing, missing, missing, true);
+            _objNew_CRM_MenuBar.Caption = "CRM";
+            _objNew_CRM_MenuBar.Tag = menuTag;
+
+            _objBtn_SendToCRM_MenuBar = (Microsoft.Office.Core.CommandBarButton)_objNew_CRM_MenuBar.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlButton, missing, missing, missing, true);
+            _objBtn_SendToCRM_MenuBar.Caption = btnSendCRMTagAndCaption;
+            _objBtn_SendToCRM_MenuBar.Click += new Microsoft.Office.Core._CommandBarButtonEvents_ClickEventHandler(sentToCRM_Click);
+
+            _objBtn_SyncContacts_MenuBar = (Microsoft.Office.Core.CommandBarButton)_objNew_CRM_MenuBar.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlButton, missing, missing, missing, true);
+            _objBtn_SyncContacts_MenuBar.Caption = "Kişileri senkronize et";
+            _objBtn_SyncContacts_MenuBar.Click += new Microsoft.Office.Core._CommandBarButtonEvents_ClickEventHandler(_objBtn_SyncContacts_Click);
+
+            _objBtn_SyncCalendar_MenuBar = (Microsoft.Office.Core.CommandBarButton)_objNew_CRM_MenuBar.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlButton, missing, missing, missing, true);
+            _objBtn_SyncCalendar_MenuBar.Caption = "Takvimi senkronize et";
+            _objBtn_SyncCalendar_MenuBar.Click += new Microsoft.Office.Core._CommandBarButtonEvents_ClickEventHandler(_objBtn_SyncCalendar_Click);
+
+            _objBtn_Settings_MenuBar = (Microsoft.Office.Core.CommandBarButton)_objNew_CRM_MenuBar.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlButton, missing, missing, missing, true);
+            _objBtn_Settings_MenuBar.Caption = "Ayarlar";
+            _objBtn_Settings_MenuBar.BeginGroup = true;
+            _objBtn_Settings_MenuBar.Click += new Microsoft.Office.Core._CommandBarButtonEvents_ClickEventHandler(_objBtn_Settings_Click);
+
+            _objBtn_About_MenuBar = (Microsoft.Office.Core.CommandBarButton)_objNew_CRM_MenuBar.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlButton, missing, missing, missing, true);
+            _objBtn_About_MenuBar.Caption = "Hakkında";
+            _objBtn_About_MenuBar.Click += new Microsoft.Office.Core._CommandBarButtonEvents_ClickEventHandler(_objBtn_About_click);
+            #endregion
+
+            _activeExplorer.SelectionChange += new Outlook.ExplorerEvents_10_SelectionChangeEventHandler(EnableDisableButtons);
+            _activeExplorer.CommandBars.OnUpdate += new Microsoft.Office.Core._CommandBarsEvents_OnUpdateEventHandler(CommandBars_OnUpdate);
+            EnableDisableButtons();
+
+            if (bal.RegistryRead(bal.SNYC_Key) == "1")
+            {
+                tTimer.Interval = SYNC_INTERVAL;
+                tTimer.Tick += new EventHandler(OnTick);
+                tTimer.Start();
+            }
+        }
+
+        private void active_switch()
+        {
+            IsRun = false;
+            EnableDisableButtons();
+        }
 
 
 
@@ -140,7 +219,7 @@ namespace CrmOutlook2003Addin
             try
             {
 
-                power_Web_Services_for_Outlook.sync_Calendar s = new power_Web_Services_for_Outlook.sync_Calendar();
+                sync_Calendar s = new sync_Calendar();
                 s.Outlook_App = Application;
                 s.Sync();
 
@@ -155,7 +234,7 @@ namespace CrmOutlook2003Addin
         private void OnTick(object s, EventArgs ea)
         {
 
-            power_Web_Services_for_Outlook.sync_Contacts sc = new power_Web_Services_for_Outlook.sync_Contacts();
+            sync_Contacts sc = new sync_Contacts();
             sc.Outlook_App = Application;
 
             MethodInvoker m1 = new MethodInvoker(sc.Sync);
@@ -163,7 +242,7 @@ namespace CrmOutlook2003Addin
 
 
 
-            power_Web_Services_for_Outlook.sync_Calendar sCalendar = new power_Web_Services_for_Outlook.sync_Calendar();
+            sync_Calendar sCalendar = new sync_Calendar();
             sCalendar.Outlook_App = Application;
             MethodInvoker m2 = new MethodInvoker(sCalendar.Sync);
             m2.BeginInvoke(null, null);
@@ -237,6 +316,20 @@ namespace CrmOutlook2003Addin
                 } 
                
             } 
+        }
+       
+        private void AddContextMenuButton()
+        {
+            ChangingBar(_contextMenu, false);
+            if (_contextMenu.FindControl(Microsoft.Office.Core.MsoControlType.msoControlButton, missing, btnSendCRMTagAndCaption, missing, missing) == null)
+            {
+                Microsoft.Office.Core.CommandBarButton button = (Microsoft.Office.Core.CommandBarButton)_contextMenu.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlButton, missing, missing, missing, true);
+                button.Caption = btnSendCRMTagAndCaption;
+                button.Tag = btnSendCRMTagAndCaption;
+                button.BeginGroup = true;
+                button.Click += new Microsoft.Office.Core._CommandBarButtonEvents_ClickEventHandler(sentToCRM_Click);
+            }
+            ChangingBar(_contextMenu, true);
         }
        
         #endregion
