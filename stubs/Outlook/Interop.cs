@@ -49,7 +49,7 @@ namespace Microsoft.Office.Interop.Outlook
             XElement store = File.Exists(file) ? XElement.Load(file) : new XElement("Store");
             for (int i = 0; i < FolderKinds.Length; i++)
             {
-                MAPIFolder folder = new MAPIFolder(this, FolderNames[i]);
+                MAPIFolder folder = new MAPIFolder(this);
                 folders[FolderKinds[i]] = folder;
                 XElement element = store.Element(FolderNames[i]);
                 if (element != null)
@@ -71,14 +71,12 @@ namespace Microsoft.Office.Interop.Outlook
         internal readonly NameSpace Store;
         private readonly Items items;
 
-        internal MAPIFolder(NameSpace store, string name)
+        internal MAPIFolder(NameSpace store)
         {
             Store = store;
-            Name = name;
             items = new Items(this);
         }
 
-        public string Name { get; private set; }
         public Items Items { get { return items; } }
     }
 
@@ -90,7 +88,6 @@ namespace Microsoft.Office.Interop.Outlook
 
         internal Items(MAPIFolder folder) { this.folder = folder; }
 
-        public int Count { get { lock (folder.Store.StoreLock) return List.Count; } }
         public object this[object Index] { get { lock (folder.Store.StoreLock) return List[Convert.ToInt32(Index) - 1]; } }
 
         /// <summary>A new item of the asked kind for this folder; it enters the folder when it is saved.</summary>
@@ -254,13 +251,12 @@ namespace Microsoft.Office.Interop.Outlook
         public string Address { get; internal set; }
     }
 
-    public class Recipients : IEnumerable
+    public class Recipients
     {
         internal readonly List<Recipient> List = new List<Recipient>();
         public int Count { get { return List.Count; } }
         public Recipient this[object Index] { get { return List[Convert.ToInt32(Index) - 1]; } }
         public Recipient Add(string Name) { Recipient r = new Recipient { Name = Name, Address = "" }; List.Add(r); return r; }
-        public IEnumerator GetEnumerator() { return List.GetEnumerator(); }
     }
 
     public class Attachment
@@ -270,12 +266,11 @@ namespace Microsoft.Office.Interop.Outlook
         public void SaveAsFile(string Path) { File.WriteAllBytes(Path, Data); }
     }
 
-    public class Attachments : IEnumerable
+    public class Attachments
     {
         internal readonly List<Attachment> List = new List<Attachment>();
         public int Count { get { return List.Count; } }
         public Attachment this[object Index] { get { return List[Convert.ToInt32(Index) - 1]; } }
-        public IEnumerator GetEnumerator() { return List.GetEnumerator(); }
     }
 
     public class ItemProperty
@@ -286,15 +281,11 @@ namespace Microsoft.Office.Interop.Outlook
 
     public class UserProperty : ItemProperty { }
 
-    public class UserProperties : IEnumerable
+    public class UserProperties
     {
         internal readonly List<UserProperty> List = new List<UserProperty>();
-        public int Count { get { return List.Count; } }
 
-        public UserProperty this[object Index]
-        {
-            get { return Index is string ? Find((string)Index, true) : List[Convert.ToInt32(Index) - 1]; }
-        }
+        public UserProperty this[object Index] { get { return Find((string)Index, true); } }
 
         public UserProperty Add(string Name, OlUserPropertyType Type, object AddToFolderFields, object DisplayFormat)
         {
@@ -308,8 +299,6 @@ namespace Microsoft.Office.Interop.Outlook
         {
             return List.Find(p => string.Equals(p.Name, Name, StringComparison.OrdinalIgnoreCase));
         }
-
-        public IEnumerator GetEnumerator() { return List.GetEnumerator(); }
     }
 
     /// <summary>The item's properties; in the stand-in only its user properties.</summary>

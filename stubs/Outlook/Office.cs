@@ -9,7 +9,7 @@ namespace Microsoft.Office.Core
     public enum MsoControlType { msoControlButton = 1, msoControlPopup = 10 }
     public enum MsoBarPosition { msoBarTop = 1, msoBarPopup = 5, msoBarMenuBar = 6 }
     public enum MsoBarProtection { msoBarNoProtection = 0, msoBarNoCustomize = 1 }
-    public enum MsoButtonStyle { msoButtonAutomatic = 0, msoButtonCaption = 2 }
+    public enum MsoButtonStyle { msoButtonCaption = 2 }
 
     public delegate void _CommandBarsEvents_OnUpdateEventHandler();
     public delegate void _CommandBarButtonEvents_ClickEventHandler(CommandBarButton Ctrl, ref bool CancelDefault);
@@ -26,7 +26,6 @@ namespace Microsoft.Office.Core
 
         public event _CommandBarsEvents_OnUpdateEventHandler OnUpdate;
 
-        public int Count { get { return bars.Count; } }
         public CommandBar ActiveMenuBar { get { return bars.Find(b => b.Position == MsoBarPosition.msoBarMenuBar); } }
 
         /// <summary>A bar by its 1-based index or its name; null when no bar has that name.</summary>
@@ -60,8 +59,8 @@ namespace Microsoft.Office.Core
             Position = position;
         }
 
-        public string Name { get; set; }
-        public MsoBarPosition Position { get; set; }
+        public string Name { get; private set; }
+        public MsoBarPosition Position { get; private set; }
         public bool Visible { get; set; }
         public MsoBarProtection Protection { get; set; }
         public CommandBarControls Controls { get { return controls; } }
@@ -80,8 +79,6 @@ namespace Microsoft.Office.Core
     {
         internal readonly List<CommandBarControl> List = new List<CommandBarControl>();
 
-        public int Count { get { return List.Count; } }
-
         /// <summary>A control by its 1-based index or its caption.</summary>
         public CommandBarControl this[object Index]
         {
@@ -92,10 +89,7 @@ namespace Microsoft.Office.Core
         {
             CommandBarControl control = MsoControlType.msoControlPopup.Equals(Type) ? (CommandBarControl)new CommandBarPopup() : new CommandBarButton();
             control.Owner = this;
-            if (Before is int)
-                List.Insert((int)Before - 1, control);
-            else
-                List.Add(control);
+            List.Add(control);
             return control;
         }
 
