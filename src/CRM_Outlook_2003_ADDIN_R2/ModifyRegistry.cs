@@ -9,9 +9,12 @@ namespace Utility.ModifyRegistry
     public class ModifyRegistry
     {
         private const string subKey = "Software\\CrmOutlook2003Addin";
+        // the automatic sync reads the settings from two threads at once; Mono's registry is not thread-safe
+        private static readonly object registryLock = new object();
 
         public string Read(string KeyName)
         {
+            lock (registryLock)
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(subKey))
             {
                 if (key == null)
@@ -25,6 +28,7 @@ namespace Utility.ModifyRegistry
         {
             try
             {
+                lock (registryLock)
                 using (RegistryKey key = Registry.CurrentUser.CreateSubKey(subKey))
                 {
                     key.SetValue(KeyName, Value);
@@ -41,6 +45,7 @@ namespace Utility.ModifyRegistry
         {
             try
             {
+                lock (registryLock)
                 using (RegistryKey key = Registry.CurrentUser.OpenSubKey(subKey, true))
                 {
                     if (key != null)

@@ -71,6 +71,7 @@ namespace CrmServer
             context.Response.StatusCode = status;
             context.Response.ContentType = "text/xml; charset=utf-8";
             context.Response.ContentLength64 = bytes.Length;
+            context.Response.KeepAlive = false; // Mono mixes up answers on connections kept alive for two client threads
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
         }

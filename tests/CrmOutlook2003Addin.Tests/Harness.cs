@@ -31,6 +31,7 @@ namespace CrmOutlook2003Addin.Tests
         public Outlook.Application Outlook;
         public IStartup AddIn;
         private HttpListener listener;
+        private DateTime lastAnswer = DateTime.Now;
         private System.Windows.Forms.Timer messageCloser;
 
         private static readonly System.Collections.Concurrent.BlockingCollection<Action> UiWork = new System.Collections.Concurrent.BlockingCollection<Action>();
@@ -105,7 +106,14 @@ namespace CrmOutlook2003Addin.Tests
             HttpListener serving = listener;
             new Thread(() =>
             {
-                try { while (true) service.Answer(serving.GetContext()); }
+                try
+                {
+                    while (true)
+                    {
+                        service.Answer(serving.GetContext());
+                        lastAnswer = DateTime.Now;
+                    }
+                }
                 catch (Exception) { }
             }) { IsBackground = true }.Start();
             Settings(Url, "ayse", Password, language, sync);
@@ -182,6 +190,9 @@ namespace CrmOutlook2003Addin.Tests
             catch (System.Xml.XmlException) { return false; }
         }
 
+        /// <summary>Waits until the CRM server has had no call for a second: the add-in's background work has ended.</summary>
+        public void WaitUntilCrmIdle() { WaitFor(() => DateTime.Now - lastAnswer > TimeSpan.FromSeconds(1)); }
+
         /// <summary>The add-in's automatic sync timer.</summary>
         public System.Windows.Forms.Timer SyncTimer
         {
@@ -189,7 +200,11 @@ namespace CrmOutlook2003Addin.Tests
         }
 
         /// <summary>The items of a folder as the store file holds them.</summary>
-        public XElement[] Stored(string folder) { return XElement.Load(StoreFile).Elements(folder).Elements().ToArray(); }
+        public XElement[] Stored(string folder)
+        {
+            using (FileStream file = new FileStream(StoreFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                return XElement.Load(file).Elements(folder).Elements().ToArray();
+        }
         public static string Property(XElement item, string name) { return (string)item.Elements("UserProperty").Single(p => (string)p.Attribute("Name") == name).Attribute("Value"); }
 
         /// <summary>The records of a module as the CRM server's data file holds them.</summary>

@@ -126,11 +126,13 @@ namespace CrmOutlook2003Addin.Tests
 
                 tick.Invoke(timer, new object[] { EventArgs.Empty });
                 Harness.WaitFor(() => h.Stored("Contacts").Length == 1 && h.Stored("Calendar").Length == 1 && Harness.Registry.Read("CRM_DATE_UPDATED") == DateTime.Now.ToShortDateString());
+                h.WaitUntilCrmIdle();
 
                 h.Change("Contacts", "c1", "full_name", "Ali Kaya Yeni");
                 h.Change("Calls", "k1", "name", "Yeni teklif araması");
                 tick.Invoke(timer, new object[] { EventArgs.Empty });
                 Harness.WaitFor(() => h.Stored("Calendar").Any(a => (string)a.Element("Subject") == "Yeni teklif araması"));
+                h.WaitUntilCrmIdle();
                 Assert.Equal("Ali Kaya", (string)h.Stored("Contacts").Single().Element("FullName"));
             });
         }
