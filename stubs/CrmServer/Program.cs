@@ -335,6 +335,5 @@ namespace CrmServer
                 if (Live(r) && match(r))
                     yield return new[] { Text(r["id"]), "Accounts", Text(r["name"]), "", "", Text(r["email1"]) };
         }
-
     }
 }

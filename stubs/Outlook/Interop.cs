@@ -82,7 +82,7 @@ namespace Microsoft.Office.Interop.Outlook
 
     public class Items : IEnumerable
     {
-        private static readonly Type[] Kinds = { typeof(MailItem), typeof(AppointmentItem), typeof(ContactItem), typeof(TaskItem) };
+        internal static readonly Type[] Kinds = { typeof(MailItem), typeof(AppointmentItem), typeof(ContactItem), typeof(TaskItem) };
         internal readonly List<OutlookItem> List = new List<OutlookItem>();
         private readonly MAPIFolder folder;
 
@@ -172,7 +172,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         internal static OutlookItem FromXml(XElement element, MAPIFolder folder)
         {
-            OutlookItem item = (OutlookItem)Activator.CreateInstance(typeof(OutlookItem).Assembly.GetType(typeof(OutlookItem).Namespace + "." + element.Name.LocalName, true));
+            OutlookItem item = (OutlookItem)Activator.CreateInstance(Items.Kinds.Single(kind => kind.Name == element.Name.LocalName));
             item.Folder = folder;
             foreach (XElement e in element.Elements())
             {

@@ -229,6 +229,7 @@ namespace CrmOutlook2003Addin.Tests
                 form.Dispose();
             if (listener != null)
                 listener.Close();
+            Directory.Delete(Folder, true);
         }
     }
 }
