@@ -105,7 +105,7 @@ namespace CrmOutlook2003Addin
                         try
                         {
                             _appid = gnres.entry_list[j].name_value_list[0].value.ToString();
-                            _date_modified = gnres.entry_list[j].name_value_list[6].value.ToString();
+                            _date_modified = gnres.entry_list[j].name_value_list[15].value.ToString();
                             _parent_id = gnres.entry_list[j].name_value_list[11].value.ToString();
                             _parent_name = gnres.entry_list[j].name_value_list[12].value.ToString();
                             _status = gnres.entry_list[j].name_value_list[8].value.ToString();
@@ -357,7 +357,7 @@ namespace CrmOutlook2003Addin
                 string aramaKriteri = "";
                 DateTime start = DateTime.Now.AddDays(-14);
                 DateTime end = DateTime.Now.AddMonths(2);
-                aramaKriteri = "DATE_START > '" + start + "' AND DATE_START < '" + end + "'";
+                aramaKriteri = "DATE_START > '" + start.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "' AND DATE_START < '" + end.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
 
                 gr = bal.get_relationships(ModuleName, RelatedModuleName, aramaKriteri, deleted);
 

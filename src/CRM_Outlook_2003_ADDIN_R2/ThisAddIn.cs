@@ -258,9 +258,9 @@ namespace CrmOutlook2003Addin
             {
                 Microsoft.Office.Core.CommandBarButton button = (Microsoft.Office.Core.CommandBarButton)bar.FindControl(Microsoft.Office.Core.MsoControlType.msoControlButton, missing, btnSendCRMTagAndCaption, true, true);
                 Microsoft.Office.Interop.Outlook.MailItem item = null;
-                foreach (Microsoft.Office.Interop.Outlook.MailItem mItem in Application.ActiveExplorer().Selection)
+                foreach (object mItem in Application.ActiveExplorer().Selection)
                 {
-                    item = mItem;
+                    item = mItem as Microsoft.Office.Interop.Outlook.MailItem;
                     break;
                 }
                 if (item != null)
@@ -278,9 +278,9 @@ namespace CrmOutlook2003Addin
             {
                 Microsoft.Office.Core.CommandBarButton button = (Microsoft.Office.Core.CommandBarButton)contextMenuBarPopup.Controls[btnSendCRMTagAndCaption];
                 Microsoft.Office.Interop.Outlook.MailItem item = null;
-                foreach (Microsoft.Office.Interop.Outlook.MailItem mItem in Application.ActiveExplorer().Selection)
+                foreach (object mItem in Application.ActiveExplorer().Selection)
                 {
-                    item = mItem;
+                    item = mItem as Microsoft.Office.Interop.Outlook.MailItem;
                     break;
                 }
                 if (item != null)
@@ -305,9 +305,9 @@ namespace CrmOutlook2003Addin
             if (_contextMenu != null)
             {
                 Microsoft.Office.Interop.Outlook.MailItem mailItem = null;
-                foreach (Microsoft.Office.Interop.Outlook.MailItem mItem in Application.ActiveExplorer().Selection)
+                foreach (object mItem in Application.ActiveExplorer().Selection)
                 {
-                    mailItem = mItem;
+                    mailItem = mItem as Microsoft.Office.Interop.Outlook.MailItem;
                     break;
                 }
                 if (mailItem != null)

@@ -197,7 +197,7 @@ namespace CrmServer
             "Relationships id module1 module1_id module2 module2_id date_modified deleted",
         };
 
-        private readonly DataSet set = new DataSet("CrmData");
+        private readonly DataSet set = new DataSet("CrmData") { Locale = CultureInfo.InvariantCulture }; // a server reads dates in its own form, not the client's
         private readonly string file;
 
         public CrmData(string file)

@@ -1,6 +1,6 @@
 // Stand-in for Outlook 2003 itself, the host program that can't run here: its start.
 // `Outlook.exe <add-in dll> <store file>` opens the store, loads the add-in as the VSTO runtime does
-// and shows a plain explorer window: the Inbox mails, the menu bar, the visible toolbars and the
+// and shows a plain explorer window: the Inbox items, the menu bar, the visible toolbars and the
 // "Context Menu" bar drawn from the command bars, each click raising that control's Click.
 using System;
 using System.IO;
@@ -77,8 +77,12 @@ namespace OutlookStandIn
             mails.Columns.Add("Kimden", 180);
             mails.Columns.Add("Konu", 380);
             mails.Columns.Add("Alındı", 160);
-            foreach (Outlook.MailItem mail in application.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox).Items)
-                mails.Items.Add(new ListViewItem(new[] { mail.SenderName, mail.Subject, mail.ReceivedTime.ToString("g") }) { Tag = mail });
+            foreach (Outlook.OutlookItem item in application.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox).Items)
+            {
+                // the Inbox may hold other items too (a task, a contact): they show with their subject alone
+                Outlook.MailItem mail = item as Outlook.MailItem;
+                mails.Items.Add(new ListViewItem(new[] { mail == null ? "" : mail.SenderName, item.Subject, mail == null ? "" : mail.ReceivedTime.ToString("g") }) { Tag = item });
+            }
             mails.SelectedIndexChanged += (sender, e) =>
             {
                 explorer.Select(mails.SelectedItems.Cast<ListViewItem>().Select(i => i.Tag).ToArray());

@@ -18,7 +18,7 @@ namespace CrmOutlook2003Addin.Tests
             Harness.Run(h =>
             {
                 h.Serve("");
-                h.Open(Harness.Mail("m1", "ali@firma.example", "Teklif", "veli@firma.example"));
+                h.Open(Harness.Mail("m1", "ali@firma.example", "Teklif", "veli@firma.example") + "<TaskItem><Subject>Görev isteği</Subject></TaskItem>");
                 Assert.True(h.Bar("CRM Toolbar").Visible);
                 Assert.Equal(new[] { "CRM'e Gönder", "Kişileri senkronize et", "Takvimi senkronize et", "Ayarlar" }, Captions(h.Bar("CRM Toolbar").Controls));
                 Assert.Equal(new[] { "CRM'e Gönder", "Kişileri senkronize et", "Takvimi senkronize et", "Ayarlar", "Hakkında" }, Captions(h.CrmMenu.Controls));
@@ -31,6 +31,10 @@ namespace CrmOutlook2003Addin.Tests
                 Assert.True(h.Bar("CRM Toolbar").Controls["CRM'e Gönder"].Enabled);
                 Assert.True(h.CrmMenu.Controls["CRM'e Gönder"].Enabled);
                 Assert.Equal(new[] { "CRM'e Gönder" }, Captions(h.Bar("Context Menu").Controls));
+
+                h.SelectMail(2); // not a mail
+                Assert.False(h.Bar("CRM Toolbar").Controls["CRM'e Gönder"].Enabled);
+                Assert.False(h.CrmMenu.Controls["CRM'e Gönder"].Enabled);
 
                 h.Outlook.ActiveExplorer().Select();
                 Assert.False(h.Bar("CRM Toolbar").Controls["CRM'e Gönder"].Enabled);

@@ -67,6 +67,24 @@ namespace CrmOutlook2003Addin.Tests
         }
 
         [Fact]
+        public void SyncContacts_WhenTheLoginFails_OpensTheSettingsOnTheOutlookThread()
+        {
+            Harness.Run(h =>
+            {
+                h.Serve(Harness.Record("Contacts", "c1", "first_name", "Ali", "full_name", "Ali Kaya"));
+                Harness.Registry.Write("CRM_PASS", "yanlis");
+                h.Open();
+                h.Click("Kişileri senkronize et");
+                Harness.WaitFor(() => Harness.Form("CRM_SyncContacts") == null);
+                Form settings = Harness.Form("CRM_Settings");
+                Assert.False(settings.InvokeRequired);
+                Assert.True(settings.Visible);
+                h.WaitUntilCrmIdle();
+                Assert.Empty(h.Stored("Contacts"));
+            });
+        }
+
+        [Fact]
         public void SyncCalendar_BringsCallsMeetingsAndTasks_ReplacesChangedAndRemovesDeleted()
         {
             Harness.Run(h =>
@@ -88,6 +106,7 @@ namespace CrmOutlook2003Addin.Tests
                 XElement task = Item(h.Stored("Tasks"), "APPID", "g1");
                 Assert.Equal(new[] { "Rapor-Firma AŞ", Day(4), "1" }, new[] { "Subject", "StartDate", "Status" }.Select(f => (string)task.Element(f)));
                 Assert.Equal("2", (string)Item(h.Stored("Tasks"), "APPID", "g2").Element("Status"));
+                string meeting = (string)Item(calendar, "APPID", "t1").Element("EntryID");
 
                 h.Change("Calls", "k1", "name", "Yeni teklif araması");
                 h.Change("Tasks", "g2", "deleted", "1");
@@ -95,6 +114,7 @@ namespace CrmOutlook2003Addin.Tests
                 calendar = h.Stored("Calendar");
                 Assert.Equal(new[] { "k1", "k2", "t1" }, calendar.Select(a => Harness.Property(a, "APPID")).OrderBy(a => a));
                 Assert.Equal("Yeni teklif araması", (string)Item(calendar, "APPID", "k1").Element("Subject"));
+                Assert.Equal(meeting, (string)Item(calendar, "APPID", "t1").Element("EntryID"));
                 Assert.Equal(new[] { "g1" }, h.Stored("Tasks").Select(t => Harness.Property(t, "APPID")));
             });
         }
@@ -106,7 +126,16 @@ namespace CrmOutlook2003Addin.Tests
             {
                 h.Serve(Call("k-old", "Eski", -15) + Call("k-in", "Yakın", -13) + Call("k-far", "Uzak", 70) + Task("g-old", "Eski", -20) + Task("g-in", "Yakın", 50));
                 h.Open();
-                h.Click("Takvimi senkronize et");
+                System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("tr-TR"); // a Turkish user's dates
+                try
+                {
+                    h.Click("Takvimi senkronize et");
+                }
+                finally
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                }
                 Assert.Equal(new[] { "k-in" }, h.Stored("Calendar").Select(a => Harness.Property(a, "APPID")));
                 Assert.Equal(new[] { "g-in" }, h.Stored("Tasks").Select(t => Harness.Property(t, "APPID")));
             });

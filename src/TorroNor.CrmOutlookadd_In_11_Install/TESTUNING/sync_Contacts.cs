@@ -56,9 +56,14 @@ namespace CrmOutlook2003Addin
                     if (IsLoged == false)
                     {
                         //Login Not Successful exit
-                        CRM_Settings frm = new CRM_Settings();
-                        frm.Show();
-                        this.Close();
+                        //Sync runs on the background worker: the forms are opened and closed on the form's own thread
+                        this.Invoke(new MethodInvoker(delegate
+                        {
+                            CRM_Settings frm = new CRM_Settings();
+                            frm.Show();
+                            this.Close();
+                        }));
+                        return;
                     }
                 }
                 LastStatus.Add("Bağlantı kuruldu...");
