@@ -168,11 +168,11 @@ namespace CrmOutlook2003Addin
         }
 
        
-        public void save_tasks(Outlook.MAPIFolder fldCalendar, string module)
+        public void save_tasks(Outlook.MAPIFolder fldTasks, string module)
         {
             body = "";
             Outlook.MAPIFolder cnt = Outlook_App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
-            Outlook.TaskItem task = (Outlook.TaskItem)fldCalendar.Items.Add(Outlook.OlItemType.olTaskItem);
+            Outlook.TaskItem task = (Outlook.TaskItem)fldTasks.Items.Add(Outlook.OlItemType.olTaskItem);
             Outlook.OlUserPropertyType oUserPropertyType = Outlook.OlUserPropertyType.olNumber;
             oUserPropertyType = Outlook.OlUserPropertyType.olText;
             task.ItemProperties.Add("APPID", oUserPropertyType, Type.Missing, Type.Missing);
@@ -183,11 +183,11 @@ namespace CrmOutlook2003Addin
             task.ItemProperties["CRMSync"].Value = "Evet";
             try
             {
-                Outlook.ContactItem categoryName = (Outlook.ContactItem)cnt.Items.Find(string.Format("[ContactID]='{0}'", _parent_id));
+                Outlook.ContactItem relatedContact = (Outlook.ContactItem)cnt.Items.Find(string.Format("[ContactID]='{0}'", _parent_id));
 
-                if (categoryName != null)
+                if (relatedContact != null)
                 {
-                    task.Recipients.Add(categoryName.FullName.ToString());
+                    task.Recipients.Add(relatedContact.FullName.ToString());
                 }
                 else
                 {
@@ -265,11 +265,11 @@ namespace CrmOutlook2003Addin
             
             try
             {
-                Outlook.ContactItem categoryName = (Outlook.ContactItem)cnt.Items.Find(string.Format("[ContactID]='{0}'", _parent_id));
+                Outlook.ContactItem relatedContact = (Outlook.ContactItem)cnt.Items.Find(string.Format("[ContactID]='{0}'", _parent_id));
                
-                if (categoryName != null)
+                if (relatedContact != null)
                 {
-                    appointment.Recipients.Add(categoryName.FullName.ToString());
+                    appointment.Recipients.Add(relatedContact.FullName.ToString());
                 }
                 else
                 {
@@ -363,7 +363,7 @@ namespace CrmOutlook2003Addin
 
                 for (int j = 0; j < gr.ids.Length; j++)
                 {
-                    bool ItemFound = false;
+                    bool needsSync = false;
 
                     try
                     {
@@ -377,12 +377,12 @@ namespace CrmOutlook2003Addin
                                 if (_DateModified != gr.ids[j].date_modified.ToString())
                                 {
                                     ((Outlook._TaskItem)task).Delete();
-                                    ItemFound = true;
+                                    needsSync = true;
                                 }
                             }
                             else
                             {
-                                ItemFound = true;
+                                needsSync = true;
                             }
                         }
                         else
@@ -395,20 +395,20 @@ namespace CrmOutlook2003Addin
                                 if (_DateModified != gr.ids[j].date_modified.ToString())
                                 {
                                     ((Outlook._AppointmentItem)appointment).Delete();
-                                    ItemFound = true;
+                                    needsSync = true;
                                 }
                             }
                             else
                             {
-                                ItemFound = true;
+                                needsSync = true;
                             }
                         }
                     }
                     catch (Exception)
                     {
-                        ItemFound = true;
+                        needsSync = true;
                     }
-                    if (ItemFound == true)
+                    if (needsSync == true)
                     {
                         Ids.Add(gr.ids[j].id.ToString());
                     }

@@ -164,7 +164,7 @@ namespace CrmOutlook2003Addin
 
                 for (int i = 0; i < rres.ids.Length; i++)
                 {
-                    bool checke = false;
+                    bool needsSync = false;
                     Outlook.ContactItem contactItem;
                     try
                     {
@@ -176,21 +176,21 @@ namespace CrmOutlook2003Addin
                             if (DateModified != rres.ids[i].date_modified.ToString())
                             {
                                 contactItem.Delete();
-                                checke = true;
+                                needsSync = true;
                                 Deleted++;
                             }
                         }
                         else
                         {
-                            checke = true;
+                            needsSync = true;
                         }
 
                     }
                     catch (Exception)
                     {
-                        checke = true;
+                        needsSync = true;
                     }
-                    if (checke != false)
+                    if (needsSync != false)
                     {
                         in_progress++;
                         ids.Add(rres.ids[i].id.ToString());

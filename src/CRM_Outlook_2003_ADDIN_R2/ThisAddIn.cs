@@ -36,7 +36,7 @@ namespace CrmOutlook2003Addin
 
         private Microsoft.Office.Interop.Outlook.Explorer _activeExplorer;
         private Microsoft.Office.Core.CommandBar _contextMenu;
-        Boolean _someFlag = false;
+        Boolean _isChangingBar = false;
         Object missing = Type.Missing;
         String btnSendCRMTagAndCaption = "CRM'e Gönder";
         String strToolBarTag = "CRM Toolbar";
@@ -273,10 +273,10 @@ namespace CrmOutlook2003Addin
                 }
             }
 
-            Microsoft.Office.Core.CommandBarPopup contextMenuBarPopup =  (Microsoft.Office.Core.CommandBarPopup)Application.ActiveExplorer().CommandBars.ActiveMenuBar.FindControl(Microsoft.Office.Core.MsoControlType.msoControlPopup, missing, menuTag, true, true);
-            if(contextMenuBarPopup != null)
+            Microsoft.Office.Core.CommandBarPopup crmMenuPopup =  (Microsoft.Office.Core.CommandBarPopup)Application.ActiveExplorer().CommandBars.ActiveMenuBar.FindControl(Microsoft.Office.Core.MsoControlType.msoControlPopup, missing, menuTag, true, true);
+            if(crmMenuPopup != null)
             {
-                Microsoft.Office.Core.CommandBarButton button = (Microsoft.Office.Core.CommandBarButton)contextMenuBarPopup.Controls[btnSendCRMTagAndCaption];
+                Microsoft.Office.Core.CommandBarButton button = (Microsoft.Office.Core.CommandBarButton)crmMenuPopup.Controls[btnSendCRMTagAndCaption];
                 Microsoft.Office.Interop.Outlook.MailItem item = null;
                 foreach (object mItem in Application.ActiveExplorer().Selection)
                 {
@@ -339,7 +339,7 @@ namespace CrmOutlook2003Addin
             Boolean current = false, original = false;
             if (restore == true)
             {
-                _someFlag = original;
+                _isChangingBar = original;
                 if (current == true)
                 {
                     bar.Protection = bar.Protection & Microsoft.Office.Core.MsoBarProtection.msoBarNoCustomize;
@@ -347,8 +347,8 @@ namespace CrmOutlook2003Addin
             }
             else
             {
-                original = _someFlag;
-                _someFlag = true;
+                original = _isChangingBar;
+                _isChangingBar = true;
                 current = (((bar.Protection) &
                             Microsoft.Office.Core.MsoBarProtection.msoBarNoCustomize) ==
                            Microsoft.Office.Core.MsoBarProtection.msoBarNoCustomize);
