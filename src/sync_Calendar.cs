@@ -376,7 +376,7 @@ namespace CrmOutlook2003Addin
                                 string _DateModified = task.UserProperties.Find("DateModified", true).Value.ToString();
                                 if (_DateModified != gr.ids[j].date_modified.ToString())
                                 {
-                                    ((Outlook._TaskItem)task).Delete();
+                                    task.Delete();
                                     needsSync = true;
                                 }
                             }
@@ -394,7 +394,7 @@ namespace CrmOutlook2003Addin
                                 string _DateModified = appointment.UserProperties.Find("DateModified", true).Value.ToString();
                                 if (_DateModified != gr.ids[j].date_modified.ToString())
                                 {
-                                    ((Outlook._AppointmentItem)appointment).Delete();
+                                    appointment.Delete();
                                     needsSync = true;
                                 }
                             }

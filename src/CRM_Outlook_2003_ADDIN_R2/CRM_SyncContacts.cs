@@ -86,7 +86,7 @@ namespace CrmOutlook2003Addin
                 {
                     try
                     {
-                        Outlook.ContactItem contactItem = (Microsoft.Office.Interop.Outlook.ContactItem)((Microsoft.Office.Interop.Outlook.Items)contactsFolder.Items).Add(Outlook.OlItemType.olContactItem);
+                        Outlook.ContactItem contactItem = (Microsoft.Office.Interop.Outlook.ContactItem)contactsFolder.Items.Add(Outlook.OlItemType.olContactItem);
 
                         Outlook.OlUserPropertyType textType = Outlook.OlUserPropertyType.olText;
                         textType = Outlook.OlUserPropertyType.olText;
@@ -168,7 +168,7 @@ namespace CrmOutlook2003Addin
                     Outlook.ContactItem contactItem;
                     try
                     {
-                        contactItem = (Outlook.ContactItem)((Outlook.Items)contactsFolder.Items).Find(string.Format("[ContactID]='{0}'", rres.ids[i].id.ToString())) as Outlook.ContactItem;
+                        contactItem = contactsFolder.Items.Find(string.Format("[ContactID]='{0}'", rres.ids[i].id.ToString())) as Outlook.ContactItem;
                         if (contactItem != null)
                         {
                             string ContactID = contactItem.UserProperties.Find("ContactID", true).Value.ToString();

@@ -150,7 +150,7 @@ namespace CrmOutlook2003Addin
             try
             {
                 String ToolBarTag = "CRM Toolbar";
-                Microsoft.Office.Core.CommandBar objToolBar = Application.ActiveExplorer().CommandBars[ToolBarTag] as Microsoft.Office.Core.CommandBar;
+                Microsoft.Office.Core.CommandBar objToolBar = Application.ActiveExplorer().CommandBars[ToolBarTag];
                 if (objToolBar != null)
                 {
                     objToolBar.Delete();
@@ -253,7 +253,7 @@ namespace CrmOutlook2003Addin
 
         private void EnableDisableButtons()
         {
-            Microsoft.Office.Core.CommandBar bar = Application.ActiveExplorer().CommandBars[strToolBarTag] as Microsoft.Office.Core.CommandBar;
+            Microsoft.Office.Core.CommandBar bar = Application.ActiveExplorer().CommandBars[strToolBarTag];
             if (bar != null)
             {
                 Microsoft.Office.Core.CommandBarButton button = (Microsoft.Office.Core.CommandBarButton)bar.FindControl(Microsoft.Office.Core.MsoControlType.msoControlButton, missing, btnSendCRMTagAndCaption, true, true);
@@ -372,9 +372,9 @@ namespace CrmOutlook2003Addin
         
             try{
             Outlook.MailItem mlItem = null;
-            if (((Outlook.Explorer)((Outlook.Application)Application).ActiveExplorer()).Selection.Count > 0)
+            if (Application.ActiveExplorer().Selection.Count > 0)
             {
-                mlItem = (Outlook.MailItem)((Outlook.Explorer)((Outlook.Application)Application).ActiveExplorer()).Selection[1];
+                mlItem = (Outlook.MailItem)Application.ActiveExplorer().Selection[1];
                 CRM_SendToCRM frmSendToCRM = new CRM_SendToCRM();
                 frmSendToCRM.FormClosed += new FormClosedEventHandler(CRM_SendToCRM_FormClosed);
                 frmSendToCRM.mlItem = mlItem;

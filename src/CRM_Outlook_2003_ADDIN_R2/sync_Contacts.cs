@@ -133,7 +133,7 @@ namespace CrmOutlook2003Addin
                     Outlook.ContactItem contactItem;
                     try
                     {
-                        contactItem = (Outlook.ContactItem)((Outlook.Items)contactsFolder.Items).Find(string.Format("[ContactID]='{0}'", rres.ids[i].id.ToString())) as Outlook.ContactItem;
+                        contactItem = contactsFolder.Items.Find(string.Format("[ContactID]='{0}'", rres.ids[i].id.ToString())) as Outlook.ContactItem;
                         if (contactItem != null)
                         {
                             string ContactID = contactItem.UserProperties.Find("ContactID", true).Value.ToString();
