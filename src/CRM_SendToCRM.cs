@@ -64,12 +64,11 @@ namespace CrmOutlook2003Addin
                     }
 
                     /* Modul taranarak maille daha once iliski kurulup kurulmadigi kontrol ediliyor */
-                    CrmOutlook2003Addin.CRM_Service.get_entry_list_result result = new CrmOutlook2003Addin.CRM_Service.get_entry_list_result();
                     string whereClause = "MESSAGE_ID = '" + mlItem.EntryID.ToString().Replace("'", "''") + "'";
 
                     string[] selectfields = { "NAME" };
 
-                    result = bal.get_entry_list("Emails", whereClause, "", 0, selectfields, 1, 0);
+                    CrmOutlook2003Addin.CRM_Service.get_entry_list_result result = bal.get_entry_list("Emails", whereClause, "", 0, selectfields, 1, 0);
                     if (result.result_count > 0)
                     {
                         MessageBox.Show("Bu maili daha önce crm'e göndermişsiniz. İlişkilerde değişiklik yapmak istiyorsanız lütfen CRM'e giriş yaparak düzeltmelerinizi yapınız", "DİKKAT", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Stop);
@@ -135,8 +134,6 @@ namespace CrmOutlook2003Addin
             {
                 dtRelations = new DataTable();
                 DataColumn workCol = new DataColumn();
-
-                workCol = new DataColumn();
                 workCol.ColumnName = "ModulTurkce";
                 workCol.Caption = "Modül";
                 dtRelations.Columns.Add(workCol);
@@ -291,8 +288,6 @@ namespace CrmOutlook2003Addin
                 if (grdResults.Rows.Count > 0 && i > 0)//en az bir adet kayıt olmalı
                 {
                     CrmOutlook2003Addin.CRM_Service.name_value tmpName_Value = new CrmOutlook2003Addin.CRM_Service.name_value();
-
-                    tmpName_Value = new CrmOutlook2003Addin.CRM_Service.name_value();
                     tmpName_Value.name = "ASSIGNED_USER_ID";
                     tmpName_Value.value = "";
                     name_value_list[0] = tmpName_Value;
@@ -443,8 +438,7 @@ namespace CrmOutlook2003Addin
                     tmpName_Value.value = mlItem.EntryID.ToString();
                     name_value_list[11] = tmpName_Value;
 
-                    CrmOutlook2003Addin.CRM_Service.set_entry_result setEntresult = new CrmOutlook2003Addin.CRM_Service.set_entry_result();
-                    setEntresult = bal.set_entry("Emails", name_value_list);
+                    CrmOutlook2003Addin.CRM_Service.set_entry_result setEntresult = bal.set_entry("Emails", name_value_list);
 
                     CrmOutlook2003Addin.CRM_Service.set_relationship_value[] setMultipleRelation = new CrmOutlook2003Addin.CRM_Service.set_relationship_value[i];
 
@@ -480,12 +474,8 @@ namespace CrmOutlook2003Addin
                     {
                         for (int a = 1; a <= mlItem.Attachments.Count; a++)
                         {
-                            CrmOutlook2003Addin.CRM_Service.set_entry_result setAtEntresult = new CrmOutlook2003Addin.CRM_Service.set_entry_result();
-
                             CrmOutlook2003Addin.CRM_Service.name_value[] name_value_list_notes = new CrmOutlook2003Addin.CRM_Service.name_value[4];
                             CrmOutlook2003Addin.CRM_Service.name_value tmpName_Value_notes = new CrmOutlook2003Addin.CRM_Service.name_value();
-
-                            tmpName_Value_notes = new CrmOutlook2003Addin.CRM_Service.name_value();
                             tmpName_Value_notes.name = "NAME";
                             tmpName_Value_notes.value = "E-posta ek: " + mlItem.Attachments[a].FileName;
                             name_value_list_notes[0] = tmpName_Value_notes;
@@ -505,13 +495,12 @@ namespace CrmOutlook2003Addin
                             tmpName_Value_notes.value = setEntresult.id.ToString();
                             name_value_list_notes[3] = tmpName_Value_notes;
 
-                            setAtEntresult = bal.set_entry("NOTES", name_value_list_notes);
+                            CrmOutlook2003Addin.CRM_Service.set_entry_result setAtEntresult = bal.set_entry("NOTES", name_value_list_notes);
 
                             string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                             folderPath = folderPath + "/" + mlItem.Attachments[a].FileName.ToString();
                             mlItem.Attachments[a].SaveAsFile(folderPath);
 
-                            CrmOutlook2003Addin.CRM_Service.set_entry_result setAtmNotresult = new CrmOutlook2003Addin.CRM_Service.set_entry_result();
                             CrmOutlook2003Addin.CRM_Service.note_attachment noteAttachment = new CrmOutlook2003Addin.CRM_Service.note_attachment();
                             noteAttachment.id = setAtEntresult.id.ToString();
                             noteAttachment.filename = mlItem.Attachments[a].FileName.ToString();
@@ -522,7 +511,7 @@ namespace CrmOutlook2003Addin
                             objfilestream.Close();
 
                             noteAttachment.file = Convert.ToBase64String(arrbytedata);
-                            setAtmNotresult = bal.set_note_attachment(noteAttachment);
+                            bal.set_note_attachment(noteAttachment);
 
                             File.Delete(folderPath);
                         }

@@ -61,8 +61,7 @@ namespace CrmOutlook2003Addin
                 string[] Ids = (string[]) GetIds(0, "Users", "Calls").ToArray(typeof(string));
                 string[] selectfieldCalls = new string[1];
                 selectfieldCalls[0] = "DELETED";
-                get_entry_result gnres = new get_entry_result();
-                gnres = bal.get_entries("Calls", Ids, selectfieldCalls);
+                get_entry_result gnres = bal.get_entries("Calls", Ids, selectfieldCalls);
                 if (gnres != null)
                     
                 {
@@ -95,7 +94,6 @@ namespace CrmOutlook2003Addin
                 }
 
                 string[] Idsmeeting = (string[])GetIds(0, "Users", "Meetings").ToArray(typeof(string));
-                gnres = new get_entry_result();
                 gnres = bal.get_entries("Meetings", Idsmeeting, selectfieldCalls);
                 if (gnres != null)
                 {
@@ -128,7 +126,6 @@ namespace CrmOutlook2003Addin
 
 
                 string[] IdsTask = (string[])GetIds(0, "Users", "Tasks").ToArray(typeof(string));
-                gnres = new get_entry_result();
                 gnres = bal.get_entries("Tasks", IdsTask, selectfieldCalls);
                 if (gnres != null)
                 {
@@ -173,8 +170,7 @@ namespace CrmOutlook2003Addin
             body = "";
             Outlook.MAPIFolder cnt = Outlook_App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
             Outlook.TaskItem task = (Outlook.TaskItem)fldTasks.Items.Add(Outlook.OlItemType.olTaskItem);
-            Outlook.OlUserPropertyType oUserPropertyType = Outlook.OlUserPropertyType.olNumber;
-            oUserPropertyType = Outlook.OlUserPropertyType.olText;
+            Outlook.OlUserPropertyType oUserPropertyType = Outlook.OlUserPropertyType.olText;
             task.ItemProperties.Add("APPID", oUserPropertyType, Type.Missing, Type.Missing);
             task.ItemProperties.Add("DateModified", oUserPropertyType, Type.Missing, Type.Missing);
             task.ItemProperties.Add("CRMSync", oUserPropertyType, Type.Missing, Type.Missing);
@@ -254,8 +250,7 @@ namespace CrmOutlook2003Addin
             
             Outlook.MAPIFolder cnt = Outlook_App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
             Outlook.AppointmentItem appointment =(Outlook.AppointmentItem)fldCalendar.Items.Add(Outlook.OlItemType.olAppointmentItem);
-            Outlook.OlUserPropertyType oUserPropertyType = Outlook.OlUserPropertyType.olNumber;
-            oUserPropertyType = Outlook.OlUserPropertyType.olText;
+            Outlook.OlUserPropertyType oUserPropertyType = Outlook.OlUserPropertyType.olText;
             appointment.ItemProperties.Add("APPID", oUserPropertyType, Type.Missing, Type.Missing);
             appointment.ItemProperties.Add("DateModified", oUserPropertyType, Type.Missing, Type.Missing);
             appointment.ItemProperties.Add("CRMSync", oUserPropertyType, Type.Missing, Type.Missing);
@@ -350,16 +345,13 @@ namespace CrmOutlook2003Addin
             ArrayList Ids = new ArrayList();
             try
             {
-                get_relationships_result gr = new get_relationships_result();
-
                 Outlook.MAPIFolder fldCalendar = Outlook_App.Session.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderCalendar);
                 Outlook.MAPIFolder tasks = Outlook_App.Session.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderTasks);
-                string aramaKriteri = "";
                 DateTime start = DateTime.Now.AddDays(-14);
                 DateTime end = DateTime.Now.AddMonths(2);
-                aramaKriteri = "DATE_START > '" + start.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "' AND DATE_START < '" + end.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
+                string aramaKriteri = "DATE_START > '" + start.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "' AND DATE_START < '" + end.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
 
-                gr = bal.get_relationships(ModuleName, RelatedModuleName, aramaKriteri, deleted);
+                get_relationships_result gr = bal.get_relationships(ModuleName, RelatedModuleName, aramaKriteri, deleted);
 
                 for (int j = 0; j < gr.ids.Length; j++)
                 {
@@ -372,7 +364,6 @@ namespace CrmOutlook2003Addin
                             Outlook.TaskItem task = (Outlook.TaskItem)tasks.Items.Find(string.Format("[APPID]='{0}'", gr.ids[j].id.ToString()));
                             if (task != null)
                             {
-                                string _appId = task.UserProperties.Find("APPID", true).Value.ToString();
                                 string _DateModified = task.UserProperties.Find("DateModified", true).Value.ToString();
                                 if (_DateModified != gr.ids[j].date_modified.ToString())
                                 {
@@ -390,7 +381,6 @@ namespace CrmOutlook2003Addin
                             Outlook.AppointmentItem appointment = (Outlook.AppointmentItem)fldCalendar.Items.Find(string.Format("[APPID]='{0}'", gr.ids[j].id.ToString()));
                             if (appointment != null)
                             {
-                                string _appId = appointment.UserProperties.Find("APPID", true).Value.ToString();
                                 string _DateModified = appointment.UserProperties.Find("DateModified", true).Value.ToString();
                                 if (_DateModified != gr.ids[j].date_modified.ToString())
                                 {

@@ -50,8 +50,7 @@ namespace CrmOutlook2003Addin
             byte[] bPASSword = ue.GetBytes(sPASSWORD);
             System.Security.Cryptography.MD5CryptoServiceProvider md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
             byte[] hPASSWORD = md5.ComputeHash(bPASSword);
-            string sDecoPASSWORD = HexEncode(hPASSWORD);
-            return sDecoPASSWORD;
+            return HexEncode(hPASSWORD);
         }
 
         public string HexEncode(byte[] aby)

@@ -71,14 +71,11 @@ namespace CrmOutlook2003Addin
                 Outlook.MAPIFolder contactsFolder;
                 //Get Outlook's Contacts Folder
                 contactsFolder = Outlook_App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
-                //Get Items of contactsFolder
-                Outlook.Items contactsFolderItems = contactsFolder.Items;
 
                 //New,Modified and Deleted Contact Ids
                 string[] ids = GetIds(0).ToArray(typeof(string)) as string[];
                 string[] select_array = new string[1] { "NAME" };
-                get_entry_result res = new get_entry_result();
-                res = bal.get_entries("Contacts", ids, select_array);
+                get_entry_result res = bal.get_entries("Contacts", ids, select_array);
                 LastStatus.Add("Yeni yada değiştirilmiş kişi kayıtları düzenleniyor...");
                 backgroundWorker1.ReportProgress(0);
                 int sync_item = 0;
@@ -89,7 +86,6 @@ namespace CrmOutlook2003Addin
                         Outlook.ContactItem contactItem = (Microsoft.Office.Interop.Outlook.ContactItem)contactsFolder.Items.Add(Outlook.OlItemType.olContactItem);
 
                         Outlook.OlUserPropertyType textType = Outlook.OlUserPropertyType.olText;
-                        textType = Outlook.OlUserPropertyType.olText;
                         contactItem.UserProperties.Add("CRMSync", textType, System.Type.Missing, System.Type.Missing);
                         contactItem.UserProperties.Add("DateModified", textType, System.Type.Missing, System.Type.Missing);
                         contactItem.UserProperties.Add("ContactID", textType, System.Type.Missing, System.Type.Missing);
@@ -143,10 +139,9 @@ namespace CrmOutlook2003Addin
             System.Collections.ArrayList ids = new System.Collections.ArrayList();
             try
             {
-                get_relationships_result rres = new get_relationships_result();
                 Outlook.MAPIFolder contactsFolder;
                 contactsFolder = Outlook_App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
-                rres = bal.get_relationships("Users", "Contacts", "", deleted);
+                get_relationships_result rres = bal.get_relationships("Users", "Contacts", "", deleted);
                 int in_progress = 0;
                 int Deleted = 0;
 
@@ -171,7 +166,6 @@ namespace CrmOutlook2003Addin
                         contactItem = contactsFolder.Items.Find(string.Format("[ContactID]='{0}'", rres.ids[i].id.ToString())) as Outlook.ContactItem;
                         if (contactItem != null)
                         {
-                            string ContactID = contactItem.UserProperties.Find("ContactID", true).Value.ToString();
                             string DateModified = contactItem.UserProperties.Find("DateModified", true).Value.ToString();
                             if (DateModified != rres.ids[i].date_modified.ToString())
                             {

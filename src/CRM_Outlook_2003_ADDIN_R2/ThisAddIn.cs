@@ -149,8 +149,7 @@ namespace CrmOutlook2003Addin
         {
             try
             {
-                String ToolBarTag = "CRM Toolbar";
-                Microsoft.Office.Core.CommandBar objToolBar = Application.ActiveExplorer().CommandBars[ToolBarTag];
+                Microsoft.Office.Core.CommandBar objToolBar = Application.ActiveExplorer().CommandBars[strToolBarTag];
                 if (objToolBar != null)
                 {
                     objToolBar.Delete();

@@ -58,16 +58,12 @@ namespace CrmOutlook2003Addin
                 Outlook.MAPIFolder contactsFolder;
                 //Get Outlook's Contacts Folder
                 contactsFolder = Outlook_App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
-                //Get Items of contactsFolder
-                Outlook.Items contactsFolderItems = contactsFolder.Items;
 
                 //New,Modified and Deleted Contact Ids
                 string[] ids = GetIds(0).ToArray(typeof(string)) as string[];
                 string[] select_array = new string[1] { "NAME" };
-                get_entry_result res = new get_entry_result();
-                res = bal.get_entries("Contacts", ids, select_array);
+                get_entry_result res = bal.get_entries("Contacts", ids, select_array);
 
-                int sync_item = 0;
                 for (int i = 0; i < res.entry_list.Length; i++)
                 {
                     try
@@ -75,7 +71,6 @@ namespace CrmOutlook2003Addin
                         Outlook.ContactItem contactItem = (Microsoft.Office.Interop.Outlook.ContactItem)contactsFolder.Items.Add(Outlook.OlItemType.olContactItem);
 
                         Outlook.OlUserPropertyType textType = Outlook.OlUserPropertyType.olText;
-                        textType = Outlook.OlUserPropertyType.olText;
                         contactItem.UserProperties.Add("CRMSync", textType, System.Type.Missing, System.Type.Missing);
                         contactItem.UserProperties.Add("DateModified", textType, System.Type.Missing, System.Type.Missing);
                         contactItem.UserProperties.Add("ContactID", textType, System.Type.Missing, System.Type.Missing);
@@ -100,7 +95,6 @@ namespace CrmOutlook2003Addin
                         contactItem.Categories = "CRM";
 
                         contactItem.Save();
-                        sync_item++;
                     }
                     catch
                     {
@@ -121,12 +115,9 @@ namespace CrmOutlook2003Addin
             System.Collections.ArrayList ids = new System.Collections.ArrayList();
             try
             {
-                get_relationships_result rres = new get_relationships_result();
                 Outlook.MAPIFolder contactsFolder;
                 contactsFolder = Outlook_App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
-                rres = bal.get_relationships("Users", "Contacts", "", deleted);
-                int in_progress = 0;
-                int Deleted = 0;
+                get_relationships_result rres = bal.get_relationships("Users", "Contacts", "", deleted);
                 for (int i = 0; i < rres.ids.Length; i++)
                 {
                     bool needsSync = false;
@@ -136,13 +127,11 @@ namespace CrmOutlook2003Addin
                         contactItem = contactsFolder.Items.Find(string.Format("[ContactID]='{0}'", rres.ids[i].id.ToString())) as Outlook.ContactItem;
                         if (contactItem != null)
                         {
-                            string ContactID = contactItem.UserProperties.Find("ContactID", true).Value.ToString();
                             string DateModified = contactItem.UserProperties.Find("DateModified", true).Value.ToString();
                             if (DateModified != rres.ids[i].date_modified.ToString())
                             {
                                 contactItem.Delete();
                                 needsSync = true;
-                                Deleted++;
                             }
                         }
                         else
@@ -157,7 +146,6 @@ namespace CrmOutlook2003Addin
                     }
                     if (needsSync != false)
                     {
-                        in_progress++;
                         ids.Add(rres.ids[i].id.ToString());
                     }
                 }
